@@ -42,9 +42,8 @@ namespace Protocol
 			//CMD
 			buf.Append("@@@");
 			var addrStr = addr.ToString();
-			// The pad width is 4 minus the digit count, not 4, so address 5 stays "5" and is not
-			// widened to "0005".
-			buf.Append( addr.ToString().PadLeft(4-addrStr.Length, '0') );
+			// The address is a fixed field of three digits, so address 5 goes out as "005".
+			buf.Append(addrStr.PadLeft(3, '0'));
 
 			var pstruct = keyValuePairs[command.ToString()];
 			buf.Append(Encoding.ASCII.GetString(pstruct.Command));
