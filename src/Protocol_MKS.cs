@@ -75,8 +75,8 @@ namespace Protocol
 			{
 				if ((4 - Result.Length) >= 0)
 				{
-					// The pad width is 4 minus the length, so "7" stays "7" and "12" stays "12".
-					Result = Result.PadLeft(4-Result.Length, '0');
+					// The data is a field of four digits, so 7 goes out as "0007" and 12 as "0012".
+					Result = Result.PadLeft(4, '0');
 				}
 			}
 			return Result;
@@ -132,8 +132,9 @@ namespace Protocol
 			byte[] buffer = new byte[2];
 			try
 			{
-				// The scale 327.768 per percent is close to 32768/100, so 25 encodes near 24578.
-				intvalue = (ushort)( (value * 327.768f)+16384.0f);
+				// The scale is 32768/100 = 327.68 per percent, the inverse of ByteToUFRAC16, so 25
+				// encodes as 24576.
+				intvalue = (ushort)( (value * 327.68f)+16384.0f);
 				buffer[1] = (byte)((intvalue >> 8) & 0xFF);
 				buffer[0] = (byte)(intvalue & 0xFF);
 				return buffer;

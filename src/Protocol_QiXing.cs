@@ -129,7 +129,7 @@ namespace Protocol
 			byte[] buffer = new byte[2];
 			try
 			{
-				intvalue = (ushort)( (value * 327.768f) +16384.0f);
+				intvalue = (ushort)( (value * 327.68f) +16384.0f);
 				buffer[1] = (byte)((intvalue >> 8) & 0xFF);
 				buffer[0] = (byte)(intvalue & 0xFF);
 				return buffer;
@@ -182,9 +182,9 @@ namespace Protocol
 		{
 			ushort intvalue = 0;
 			byte[] buffer = new byte[2];
-			// 50 gives 16384 + 16388.4, truncated to 32772, then sent low byte first. Values past
-			// 100 can go above ushort range.
-			intvalue = (ushort)( value*327.768M +16384);
+			// 50 gives 16384 + 16384 = 32768, then sent low byte first. Values past 100 can go
+			// above ushort range.
+			intvalue = (ushort)( value*327.68M +16384);
 			//LSB最高位 序号低位
 			buffer[1] = (byte)((intvalue >> 8) & 0xFF);
 			buffer[0] = (byte)(intvalue & 0xFF);

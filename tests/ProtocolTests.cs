@@ -28,7 +28,7 @@ namespace Protocol.Tests
 		[Theory]
 		[InlineData(12, OpType.READ, AH200_Command.瞬时流量, new byte[0], "@@@012FX?;FF")]
 		[InlineData(254, OpType.WRITE, AH200_Command.数字设定值指令, new byte[] { 0x10, 0x27 }, "@@@254SX!10000;FF")]
-		[InlineData(1, OpType.WRITE, AH200_Command.数字设定值指令, new byte[] { 7 }, "@@@001SX!007;FF")]
+		[InlineData(1, OpType.WRITE, AH200_Command.数字设定值指令, new byte[] { 7 }, "@@@001SX!0007;FF")]
 		[InlineData(1, OpType.WRITE, AH200_Command.数字设定值指令, new byte[] { 1, 2, 3 }, "@@@001SX!;FF")]
 		public void MksFramePadsTheAddressAndWritesDataAsDecimal(int addr, OpType opType, AH200_Command command, byte[] data, string expected)
 		{
@@ -37,12 +37,12 @@ namespace Protocol.Tests
 			Assert.Equal(expected, Encoding.ASCII.GetString(frame));
 		}
 
-		// MKS: "@@@001SX!50;FF". Modbus: 0x10, start 2, count 2, 4 bytes of 50f (0x42480000), CRC.
-		// QiXing: 0x81, length 5, 69 01 A4, 32772 (0x8004) low byte first, pad, sum 0x21B.
+		// MKS: "@@@001SX!0050;FF". Modbus: 0x10, start 2, count 2, 4 bytes of 50f (0x42480000), CRC.
+		// QiXing: 0x81, length 5, 69 01 A4, 32768 (0x8000) low byte first, pad, sum 0x217.
 		[Theory]
-		[InlineData(typeof(Protocol_MKS), "404040303031535821 3530 3B4646")]
+		[InlineData(typeof(Protocol_MKS), "404040303031535821 30303530 3B4646")]
 		[InlineData(typeof(Protocol_Modbus), "0110000200020442480000E618")]
-		[InlineData(typeof(Protocol_QiXing), "0102810569 01A4 0480 00 1B")]
+		[InlineData(typeof(Protocol_QiXing), "0102810569 01A4 0080 00 17")]
 		public void SettingFlowGoesIntoTheWriteFrame(Type dialect, string expected)
 		{
 			var protocol = Create(dialect);
@@ -82,7 +82,7 @@ namespace Protocol.Tests
 
 			// UFRAC16: 16384 is 0 percent, 32768 counts are 100 percent, low byte first.
 			Assert.Equal(25f, protocol.ByteToUFRAC16(new byte[] { 0x00, 0x60 }));
-			Assert.Equal(new byte[] { 0x02, 0x60 }, protocol.UFRAC16ToByte(25));
+			Assert.Equal(new byte[] { 0x00, 0x60 }, protocol.UFRAC16ToByte(25));
 			Assert.Equal("FX", protocol.ConvertASCII(new byte[] { (byte)'F', (byte)'X' }));
 			Assert.Equal("", protocol.ConvertASCII(new byte[0]));
 			Assert.Equal(12.5f, protocol.ConvertFLOAT32(new byte[] { 0x00, 0x00, 0x48, 0x41 }));
