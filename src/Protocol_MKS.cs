@@ -12,25 +12,25 @@ namespace Protocol
 	{
 		const byte STX = 0x02;
 		const byte END = 0x00;
-		IDictionary<string, ProtocolStruct> keyValuePairs { get; set; }
+		IDictionary<string, ProtocolStruct> commandTable { get; set; }
 
 		public string ProtocolName => "MKS";
 		public Protocol_MKS()
 		{
-			keyValuePairs = new Dictionary<string, ProtocolStruct>();
+			commandTable = new Dictionary<string, ProtocolStruct>();
 
-			keyValuePairs.Add("数字设定值指令",new ProtocolStruct("数字设定值指令",new byte[] {(byte)'S', (byte)'X'}) );
-			keyValuePairs.Add("当前设定值读命令",new ProtocolStruct("当前设定值读命令",new byte[] { (byte)'S', (byte)'X' }));
-			keyValuePairs.Add("瞬时流量",new ProtocolStruct("瞬时流量",new byte[] { (byte)'F', (byte)'X' }));
-			keyValuePairs.Add("波特率指令",new ProtocolStruct("波特率指令",new byte[] { (byte)'C', (byte)'C' }));
-			keyValuePairs.Add("RS485Mac地址指令",new ProtocolStruct("RS485Mac地址指令",new byte[] { (byte)'C', (byte)'A' }));
+			commandTable.Add("数字设定值指令",new ProtocolStruct("数字设定值指令",new byte[] {(byte)'S', (byte)'X'}) );
+			commandTable.Add("当前设定值读命令",new ProtocolStruct("当前设定值读命令",new byte[] { (byte)'S', (byte)'X' }));
+			commandTable.Add("瞬时流量",new ProtocolStruct("瞬时流量",new byte[] { (byte)'F', (byte)'X' }));
+			commandTable.Add("波特率指令",new ProtocolStruct("波特率指令",new byte[] { (byte)'C', (byte)'C' }));
+			commandTable.Add("RS485Mac地址指令",new ProtocolStruct("RS485Mac地址指令",new byte[] { (byte)'C', (byte)'A' }));
 
 
 		}
 		public byte[] get_command_buffer(int addr, OpType opType, AH200_Command command, byte[] data)
 		{
 			//检查是否有 存在的命令
-			if (!keyValuePairs.ContainsKey(command.ToString()))
+			if (!commandTable.ContainsKey(command.ToString()))
 				return null;
 			StringBuilder buf = new StringBuilder();
 			string str_op = string.Empty;
@@ -45,7 +45,7 @@ namespace Protocol
 			// The address is a fixed field of three digits, so address 5 goes out as "005".
 			buf.Append(addrStr.PadLeft(3, '0'));
 
-			var pstruct = keyValuePairs[command.ToString()];
+			var pstruct = commandTable[command.ToString()];
 			buf.Append(Encoding.ASCII.GetString(pstruct.Command));
 			buf.Append(str_op);/* DATA */
 			// Data must be 1 or 2 bytes; any other length appends nothing, because the helper

@@ -13,14 +13,14 @@ namespace Protocol
 		/// <summary>
 		/// Each value holds a start register and a register count, both high byte first.
 		/// </summary>
-		IDictionary<string, ProtocolStruct> keyValuePairs { get; set; } = new Dictionary<string, ProtocolStruct>();
+		IDictionary<string, ProtocolStruct> commandTable { get; set; } = new Dictionary<string, ProtocolStruct>();
 
 		public Protocol_Modbus()
 		{
-			keyValuePairs.Add("数字设定值指令", new ProtocolStruct("数字设定值指令", new byte[] { 0x00, 0x02, 0x00, 0x02 }));
-			keyValuePairs.Add("当前设定值读命令", new ProtocolStruct("当前设定值读命令", new byte[] { 0x00, 0x02, 0x00, 0x02 }));
-			keyValuePairs.Add("瞬时流量", new ProtocolStruct("瞬时流量", new byte[] { 0x00, 0x00, 0x00, 0x02 }));
-			keyValuePairs.Add("RS485Mac地址指令", new ProtocolStruct("RS485Mac地址指令", new byte[] { 0x00, 0x08, 0x00, 0x01 }));
+			commandTable.Add("数字设定值指令", new ProtocolStruct("数字设定值指令", new byte[] { 0x00, 0x02, 0x00, 0x02 }));
+			commandTable.Add("当前设定值读命令", new ProtocolStruct("当前设定值读命令", new byte[] { 0x00, 0x02, 0x00, 0x02 }));
+			commandTable.Add("瞬时流量", new ProtocolStruct("瞬时流量", new byte[] { 0x00, 0x00, 0x00, 0x02 }));
+			commandTable.Add("RS485Mac地址指令", new ProtocolStruct("RS485Mac地址指令", new byte[] { 0x00, 0x08, 0x00, 0x01 }));
 
 		}
 		public float ByteToFIXED16(byte[] buffer)
@@ -86,12 +86,12 @@ namespace Protocol
 		public byte[] get_command_buffer(int addr, OpType opType, AH200_Command command, byte[] data)
 		{
 			//检查是否有 存在的命令
-			if (!keyValuePairs.ContainsKey(command.ToString()))
+			if (!commandTable.ContainsKey(command.ToString()))
 				return null;
 
 			var buffer = new byte[1024];
 			var length = 0;
-			var pstruct = keyValuePairs[command.ToString()];
+			var pstruct = commandTable[command.ToString()];
 
 			if (pstruct == null)
 				return null;

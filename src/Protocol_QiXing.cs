@@ -14,29 +14,29 @@ namespace Protocol
 
 		public string ProtocolName => "七星";
 
-		IDictionary<string, ProtocolStruct> keyValuePairs { get; set; } = new Dictionary<string, ProtocolStruct>();
+		IDictionary<string, ProtocolStruct> commandTable { get; set; } = new Dictionary<string, ProtocolStruct>();
 
 		public Protocol_QiXing()
 		{
 			// Each value is a class byte, an instance byte and an attribute byte, sent ahead of
 			// any data.
-			keyValuePairs.Add("数字设定值指令", new ProtocolStruct("数字设定值指令", new byte[] { 0x69, 0x01, 0xA4 }));
-			keyValuePairs.Add("当前设定值读命令", new ProtocolStruct("当前设定值读命令", new byte[] { 0x69, 0x01, 0xA5 }));
-			keyValuePairs.Add("瞬时流量", new ProtocolStruct("瞬时流量", new byte[] { 0x68, 0x01, 0xB9 }));
-			keyValuePairs.Add("RS485Mac地址指令", new ProtocolStruct("RS485Mac地址指令", new byte[] { 0x03, 0x01, 0x01 }));
-			keyValuePairs.Add("波特率指令", new ProtocolStruct("波特率指令", new byte[] { 0x03, 0x01, 0x02 }));
+			commandTable.Add("数字设定值指令", new ProtocolStruct("数字设定值指令", new byte[] { 0x69, 0x01, 0xA4 }));
+			commandTable.Add("当前设定值读命令", new ProtocolStruct("当前设定值读命令", new byte[] { 0x69, 0x01, 0xA5 }));
+			commandTable.Add("瞬时流量", new ProtocolStruct("瞬时流量", new byte[] { 0x68, 0x01, 0xB9 }));
+			commandTable.Add("RS485Mac地址指令", new ProtocolStruct("RS485Mac地址指令", new byte[] { 0x03, 0x01, 0x01 }));
+			commandTable.Add("波特率指令", new ProtocolStruct("波特率指令", new byte[] { 0x03, 0x01, 0x02 }));
 
 
 		}
 		public byte[] get_command_buffer(int addr, OpType opType, AH200_Command command, byte[] data)
 		{
 			//检查是否有 存在的命令
-			if (!keyValuePairs.ContainsKey(command.ToString()))
+			if (!commandTable.ContainsKey(command.ToString()))
 				return null;
 
 			var buffer = new byte[1024];
 			var length = 0;
-			var protocolStruct = keyValuePairs[command.ToString()];
+			var protocolStruct = commandTable[command.ToString()];
 
 			if (protocolStruct == null)
 				return null;
