@@ -149,22 +149,22 @@ namespace Protocol
 				Reg_CRC = Reg_CRC ^ data[count];
 				for (int i = 0; i < 8; i++)
 				{
-					int TT = Reg_CRC & 1;
+					int lowBit = Reg_CRC & 1;
 
 					Reg_CRC >>= 1;
 					Reg_CRC &= 0x7fff;
-					if (TT == 1)
+					if (lowBit == 1)
 					{
 						Reg_CRC ^= 0xA001;
 					}
 					Reg_CRC &= 0xffff;
 				}
 			}
-			var resut = new byte[2];
-			resut[1] = (byte)((Reg_CRC >> 8) & 0xFF);
-			resut[0] = (byte)(Reg_CRC & 0xFF);
+			var result = new byte[2];
+			result[1] = (byte)((Reg_CRC >> 8) & 0xFF);
+			result[0] = (byte)(Reg_CRC & 0xFF);
 
-			return resut;
+			return result;
 		}
 
 
