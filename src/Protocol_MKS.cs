@@ -41,9 +41,8 @@ namespace Protocol
                 str_op = "!";
 			//CMD
 			buf.Append("@@@");
-			var addrStr = addr.ToString();
 			// The address is a fixed field of three digits, so address 5 goes out as "005".
-			buf.Append(addrStr.PadLeft(3, '0'));
+			buf.Append(addr.ToString().PadLeft(3, '0'));
 
 			var pstruct = commandTable[command.ToString()];
 			buf.Append(Encoding.ASCII.GetString(pstruct.Command));

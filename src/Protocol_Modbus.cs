@@ -131,7 +131,7 @@ namespace Protocol
 			buffer[length++] = crc[1];
 
 			var temp = new byte[length];
-			Array.Copy(buffer, temp, (int)length);
+			Array.Copy(buffer, temp, length);
 			return temp;
 
 		}

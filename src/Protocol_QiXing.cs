@@ -62,7 +62,7 @@ namespace Protocol
 
 
 			var temp = new byte[length];
-			Array.Copy(buffer, temp, (int)length);
+			Array.Copy(buffer, temp, length);
 			return temp;
 
 		}
