@@ -41,10 +41,10 @@ namespace Protocol
 			if (protocolStruct == null)
 				return null;
 
-			// The frame is address, 0x02, op code (0x80 or 0x81), payload length, command bytes,
-			// data, a 0x00 pad, then the checksum.
+			// The frame is address, STX (0x02), op code (0x80 or 0x81), payload length, command
+			// bytes, data, END (0x00), then the checksum.
 			buffer[length++] = (byte)addr;
-			buffer[length++] = 0x02;
+			buffer[length++] = STX;
 			buffer[length++] = (byte)opType;
 			// The payload length is one byte, so command plus data over 255 bytes wraps around.
 			var cmd_data_length = (byte)(protocolStruct.Command.Length + data.Length);
@@ -57,7 +57,7 @@ namespace Protocol
 			{
 				buffer[length++] = data[i];
 			}
-			buffer[length++] = 0x00;
+			buffer[length++] = END;
 			length = calc_sum(ref buffer, length);
 
 
