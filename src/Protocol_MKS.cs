@@ -72,11 +72,9 @@ namespace Protocol
 			}
 			if (Result != null)
 			{
-				if ((4 - Result.Length) >= 0)
-				{
-					// The data is a field of four digits, so 7 goes out as "0007" and 12 as "0012".
-					Result = Result.PadLeft(4, '0');
-				}
+				// The data is a field of at least four digits, so 7 goes out as "0007" and 12 as
+				// "0012"; PadLeft leaves longer numbers as they are.
+				Result = Result.PadLeft(4, '0');
 			}
 			return Result;
 		}
